@@ -1,0 +1,99 @@
+using System;
+using System.Reflection.Emit;
+using System.Collections;
+using Microsoft.VisualC;
+using Hex;
+using depman;
+
+namespace Engine {
+    public partial class CoreFactory : ActionFactory, IDisposable
+    {
+	private unsafe Hex.Names *m_names;
+	private ModuleBuilder m_builder;
+	private unsafe ModuleEnv *m_moduleenv;
+	private unsafe Interpreter *m_translator;
+	private unsafe Interpreter *m_compiler;
+
+	private void Destroy()
+	{
+	    Cleanup();
+	}
+
+	public unsafe virtual depman.Action NewAction(ICollection defs, Function o)
+	{
+	    // A function equal to "-PLACEHOLDER" gets a constant action instead of a translation step;
+	    // a null function always goes to translation.
+	    if (o != null && o.Equals("-PLACEHOLDER")) {
+		return new ConstAction(o);
+	    } else {
+		return new ArlTranslate(m_translator, m_builder,
+					m_moduleenv, defs, o);
+	    }
+	}
+
+	public unsafe ModuleEnv *GetModuleEnv() 
+	{
+	    return m_moduleenv; 
+	}
+
+	protected virtual void Dispose(bool disposing) 
+	{
+	    Cleanup();
+	}
+
+	/// <summary>
+	/// Standard dispose pattern; both paths end in Cleanup, and the finalizer is suppressed once it
+	/// has run.
+	/// </summary>
+	public void Dispose() 
+	{
+	    this.Dispose(true); 
+	    GC.SuppressFinalize(this); 
+	}
+
+    } // CoreFactory
+
+    public class MCCore12
+    {
+	private CoreFactory m_factory = new CoreFactory();
+
+	private MCCore12()
+	{
+	}
+
+	/// <summary>
+	/// Single shared instance created with the class.
+	/// </summary>
+	public static MCCore12 Instance()
+	{
+	    return s_instance;
+	}
+
+	public depman.Action NewAction(ICollection defs, Function expr)
+	{
+	    return m_factory.NewAction(defs, expr);
+	}
+
+	/// <summary>
+	/// Option names are compared case-sensitively; an unknown name yields null, and "live_regions"
+	/// always reports 1.0 regardless of options.
+	/// </summary>
+	public Object GetOption(Mcd.RuntimeOptions options, String option)
+	{
+	    if (option.Equals("the_unit_system"))
+		return options.m_unit_system;
+	    if (option.Equals("live_regions"))
+		return 1.0;
+	    if (option.Equals("strict_comparisons"))
+		return options.m_strict_comparisons;
+	    if (option.Equals("strings_indexed_from_origin"))
+		return options.m_strings_indexed_from_origin;
+	    if (option.Equals("strict_singularity_checking"))
+		return options.m_strict_singularity_checking;
+	    return null;
+	}
+
+	private static MCCore12 s_instance = new MCCore12();
+
+    } // MCCore12
+}
