@@ -46,6 +46,19 @@ namespace Engine {
             m_defs = defs;
 	}
 
+	/// <summary>
+	/// Compiles the current source and evaluates the region in env; a compile error comes back
+	/// as a "bad_variable" error.
+	/// </summary>
+	public unsafe virtual ActionResult Invoke(depman.Environment env)
+	{
+	    Object compiled = Interpreter.Compile(m_translator, m_get_source.Invoke0() as String, m_builder);
+	    IDictionary err = compiled as IDictionary;
+	    if (err != null)
+		return new ActionResult(chain_error(err, m_moduleenv));
+	    return new MplEval(compiled as IRegion, null, new Hashtable()).Invoke(env);
+	}
+
         public virtual ICollection GetDefs()
 	{
 	    return m_defs;

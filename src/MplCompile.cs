@@ -51,6 +51,21 @@ namespace Engine {
 	}
 
 	/// <summary>
+	/// Gives the compiler's error dictionary, or the exported symbol table with the region under
+	/// "%region".
+	/// </summary>
+	public unsafe virtual ActionResult Invoke(depman.Environment env)
+	{
+	    Object compiled = Interpreter.Compile(m_compiler, m_source, m_builder);
+	    IRegion region = compiled as IRegion;
+	    if (region == null)
+		return new ActionResult(compiled as IDictionary);
+	    Hashtable result = PrepareDict(region);
+	    result["%region"] = region;
+	    return new ActionResult(result);
+	}
+
+	/// <summary>
 	/// Shorthand for Invoke with a null environment.
 	/// </summary>
 	public Object Invoke()

@@ -100,6 +100,12 @@ namespace Engine {
 
 	/////////////////////////////////////////////////////////////////
 	// Action interface
+	public virtual ActionResult Invoke(depman.Environment env)
+	{
+	    Object[] vals = m_reg.Eval(name => lookup(name, env));
+	    return new ActionResult(process_exports(m_reg.GetExports(), vals));
+	}
+
 	public virtual ICollection GetDefs()
 	{
 	    int ix;

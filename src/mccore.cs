@@ -1,6 +1,8 @@
 using System;
 using System.Reflection.Emit;
 using System.Collections;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.VisualC;
 using Hex;
 using depman;
@@ -13,6 +15,30 @@ namespace Engine {
 	private unsafe ModuleEnv *m_moduleenv;
 	private unsafe Interpreter *m_translator;
 	private unsafe Interpreter *m_compiler;
+
+	public unsafe CoreFactory()
+	{
+	    m_moduleenv = (ModuleEnv*) Marshal.AllocHGlobal(sizeof(ModuleEnv));
+	    m_translator = (Interpreter*) Marshal.AllocHGlobal(sizeof(Interpreter));
+	    m_builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("EngineRegions"),
+		AssemblyBuilderAccess.Run).DefineDynamicModule("EngineRegions");
+	}
+
+	~CoreFactory()
+	{
+	    Destroy();
+	}
+
+	/// <summary>
+	/// Frees what the constructor allocated; a second call does no harm.
+	/// </summary>
+	private unsafe void Cleanup()
+	{
+	    Marshal.FreeHGlobal((IntPtr) m_moduleenv);
+	    m_moduleenv = null;
+	    Marshal.FreeHGlobal((IntPtr) m_translator);
+	    m_translator = null;
+	}
 
 	private void Destroy()
 	{
