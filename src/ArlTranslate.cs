@@ -74,11 +74,12 @@ namespace Engine {
 	}
 
         /// <summary>
-        /// Calls the source function each time, so the text can change between calls.
+        /// Calls the source function each time, so the text can change between calls; a step with
+        /// no function shows no text.
         /// </summary>
         public override String ToString()
 	{
-	    return "ArlTranslate: "+m_get_source.Invoke0();
+	    return "ArlTranslate: "+(m_get_source == null ? null : m_get_source.Invoke0());
 	}
 
     } // ArlTranslate

@@ -38,6 +38,7 @@ namespace Engine.Tests {
 	    depman.Action constant = MCCore12.Instance().NewAction(null, placeholder);
 	    Assert.IsType<ConstAction>(constant);
 	    Assert.Same(placeholder, constant.Invoke(null).GetResult()["%result"]);
+	    Assert.Equal("ArlTranslate: ", MCCore12.Instance().NewAction(null, null).ToString());
 	}
 
 	[Fact]
