@@ -28,7 +28,7 @@ namespace Engine {
 	private static unsafe IDictionary chain_error(IDictionary err, void* hnd)
 	{
 	    IList what = err["%errors"] as IList;
-	    AppException bar = new AppException("bad_variable", what[0] as Exception, 0, (void*)hnd);
+	    AppException bar = new AppException("bad_variable", what[0] as Exception, 0, hnd);
 	    ListDictionary result = new ListDictionary();
 	    ArrayList list = new ArrayList(1);
 	    list.Add(bar);

@@ -17,15 +17,14 @@ namespace Engine {
 	{
 	    ArrayList redef_list = null;
 	    IRegion.Symbol[] exports = m_region.GetExports();
-	    uint nsyms = (uint) exports.Length;
-	    uint ix;
+	    int nsyms = exports.Length;
+	    int ix;
 	    for (ix = 0; ix != nsyms; ++ix) {
 		String name = exports[ix].name;
 		// Names starting with "sym_" are never reported as redefinitions.
 		if (name.StartsWith("sym_")) continue;
 		RedefInfo redef = null;
-		String symname;
-		symname = "type "+name;
+		String symname = "type "+name;
 		IDictionary dict = env.Lookup(symname);
 		// A lookup that carries "%errors" counts as no earlier definition.
 		if (dict != null && !dict.Contains("%errors")) {
@@ -71,8 +70,7 @@ namespace Engine {
 	    } else {
 		m_result.Remove("%redefs");
 	    }
-	    ActionResult action = new ActionResult(m_result);
-	    return action;
+	    return new ActionResult(m_result);
 	}
 
         public virtual ICollection GetDefs()

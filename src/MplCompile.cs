@@ -25,10 +25,10 @@ namespace Engine {
 	{
 	    Hashtable exp_dict;
 	    IRegion.Symbol[] exports = reg.GetExports();
-	    uint nsyms = (uint) exports.Length;
-	    uint ix;
+	    int nsyms = exports.Length;
+	    int ix;
 
-	    exp_dict = new Hashtable((int)nsyms * 3);
+	    exp_dict = new Hashtable(nsyms * 3);
 	    for (ix = 0; ix != nsyms; ++ix) {
 		exp_dict["type "+exports[ix].name] = exports[ix].type;
 		// Every export of a compiled region is recorded as living in "McdRegion", which

@@ -77,7 +77,7 @@ namespace Engine {
 	    if (val == null)
 		return;
 
-	    Type t = val .GetType();
+	    Type t = val.GetType();
 	    if (t != symbolic_matrix_type())
 		return;
 
