@@ -27,11 +27,11 @@ namespace Engine {
 	/// </summary>
 	private static unsafe IDictionary chain_error(IDictionary err, void* hnd)
 	{
-	    IList what = err["%errors"] as IList;
-	    AppException bar = new AppException("bad_variable", what[0] as Exception, 0, hnd);
+	    IList errors = err["%errors"] as IList;
+	    AppException chained = new AppException("bad_variable", errors[0] as Exception, 0, hnd);
 	    ListDictionary result = new ListDictionary();
 	    ArrayList list = new ArrayList(1);
-	    list.Add(bar);
+	    list.Add(chained);
 	    result.Add("%errors", list);
 	    return result;
 	}

@@ -40,14 +40,14 @@ namespace Engine {
 
 	public unsafe MplCompile(String source, String module_name, IDictionary redefs,
 				 Interpreter* compiler, Hex.Environment* modenv,
-				 ModuleBuilder b)
+				 ModuleBuilder builder)
 	{
 	    m_source = source;
 	    m_module_name = module_name;
 	    m_redefs = redefs;
 	    m_modenv = modenv;
 	    m_compiler = compiler;
-	    m_builder = b;
+	    m_builder = builder;
 	}
 
 	/// <summary>

@@ -45,15 +45,15 @@ namespace Engine {
 	    Cleanup();
 	}
 
-	public unsafe virtual depman.Action NewAction(ICollection defs, Function o)
+	public unsafe virtual depman.Action NewAction(ICollection defs, Function get_source)
 	{
 	    // A function equal to "-PLACEHOLDER" gets a constant action instead of a translation step;
 	    // a null function always goes to translation.
-	    if (o != null && o.Equals("-PLACEHOLDER")) {
-		return new ConstAction(o);
+	    if (get_source != null && get_source.Equals("-PLACEHOLDER")) {
+		return new ConstAction(get_source);
 	    } else {
 		return new ArlTranslate(m_translator, m_builder,
-					m_moduleenv, defs, o);
+					m_moduleenv, defs, get_source);
 	    }
 	}
 
@@ -95,9 +95,9 @@ namespace Engine {
 	    return s_instance;
 	}
 
-	public depman.Action NewAction(ICollection defs, Function expr)
+	public depman.Action NewAction(ICollection defs, Function get_source)
 	{
-	    return m_factory.NewAction(defs, expr);
+	    return m_factory.NewAction(defs, get_source);
 	}
 
 	/// <summary>

@@ -14,7 +14,7 @@ namespace depman {
 
     public interface ActionFactory
     {
-	Action NewAction(ICollection defs, Hex.Function o);
+	Action NewAction(ICollection defs, Hex.Function get_source);
     }
 
     public class ActionResult
